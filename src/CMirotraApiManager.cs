@@ -13,7 +13,7 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 
 	#region Members
 
-	private string API_SERVER_URL = "https://game-api.example/api";
+	[SerializeField] private string API_SERVER_URL = "https://game-api.example/api";
 
 	private Queue<CApiRequest> urgent_api_queue = new Queue<CApiRequest>();
 	/// <summary>
