@@ -181,13 +181,19 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 
 	public void initialize()
 	{
-		// google play client init
-		initialize_for_google_play();
+		if (Application.platform == RuntimePlatform.IPhonePlayer)
+			initialize_for_ios_gamecenter();
+		else
+			// google play client init
+			initialize_for_google_play();
 	}
 
 	void request_hk_token()
 	{
-		on_android_connected_for_mirotra_api();
+		if (Application.platform == RuntimePlatform.IPhonePlayer)
+			request_ios_player_info();
+		else
+			on_android_connected_for_mirotra_api();
 	}
 
 	bool is_initialized;
