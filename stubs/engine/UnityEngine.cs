@@ -78,14 +78,12 @@ namespace UnityEngine
 	public class GameObject : Object
 	{
 		internal List<Component> components = new List<Component>();
-		public string name;
 		public string tag = "Untagged";
 		public bool activeSelf { get; private set; } = true;
 		public Transform transform { get; }
 
 		public GameObject(string name)
 		{
-			this.name = name;
 			transform = AddComponent<Transform>();
 			Engine.objects.Add(this);
 		}
@@ -160,8 +158,8 @@ namespace UnityEngine
 
 	public struct Color
 	{
-		public float r, g, b, a;
-		public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public float r, g, b;
+		public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; }
 	}
 
 	public struct Rect
