@@ -10,16 +10,27 @@ public class CCameraShake : MonoBehaviour
     [SerializeField] float delay;
 
 	[SerializeField] float shake_intensity = 0.05f;
+
+	// A shake that starts while another runs would take the shaken pose as the one to restore.
+	bool is_shaking;
 	
 	#endregion
 
 	public void begin_shake()
 	{
-		StartCoroutine(shake());
+		if (!is_shaking)
+			StartCoroutine(shake());
+	}
+
+	void OnDisable()
+	{
+		// Deactivating the object stops the running shake.
+		is_shaking = false;
 	}
 
 	IEnumerator shake()
 	{
+		is_shaking = true;
         // The pose is captured after the delay, so any movement during the delay is kept and later
         // restored.
         yield return new WaitForSeconds(delay);
@@ -44,5 +55,6 @@ public class CCameraShake : MonoBehaviour
 		// Restores the exact pose captured before shaking.
 		shaking_object.transform.localPosition = original_pos;
 		shaking_object.transform.localRotation = original_rotation;
+		is_shaking = false;
 	}
 }

@@ -21,6 +21,10 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 	/// request succeeds.
 	/// </summary>
 	private Queue<CApiRequest> api_queue = new Queue<CApiRequest>();
+	/// <summary>
+	/// True while a request is in flight, so that only one is sent at a time.
+	/// </summary>
+	private bool is_calling;
 
 	private delegate IEnumerator ApiQueue(string api, WWWForm form, OnApiSuccessCallback callback);
 
@@ -83,6 +87,10 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 
 	private void call_api()
 	{
+		if (is_calling)
+			return;
+		is_calling = urgent_api_queue.Count > 0 || api_queue.Count > 0;
+
 		if (urgent_api_queue.Count > 0)
 			StartCoroutine(routine_urgent_call(urgent_api_queue.Peek()));
 		else if (api_queue.Count > 0)
@@ -120,6 +128,7 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 	{
 		WWW www = make_www(request);
 		yield return www;
+		is_calling = false;
 		
 		Hashtable json = null;
 		if (string.IsNullOrEmpty(www.error))
@@ -143,6 +152,7 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 	{
 		WWW www = make_www(request);
 		yield return www;
+		is_calling = false;
 
 		Hashtable json = null;
 		if (string.IsNullOrEmpty(www.error))
@@ -166,7 +176,8 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 		}
 		else if (www.text.Equals("TokenIsNull"))
 		{
-			on_error_callback();
+			if (on_error_callback != null)
+				on_error_callback();
 		}
 		else
 		{
@@ -325,8 +336,9 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 				                   user_flag_rank, cs_code, singleplay_best_flag_number, multiplay_score);
 			}), true);
 		}
-		else
+		else if (on_error_callback != null)
 		{
+			on_error_callback();
 		}
 	}
 

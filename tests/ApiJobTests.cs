@@ -17,9 +17,10 @@ public class ApiJobTests : ServerTest
 	{
 		api.initialize();
 		GooglePlayConnection.SignIn("g-1", "Slugger");
-		Assert.True(Scene.run_until(() => logins.Count == 1));
-		Assert.Equal("g-1 Slugger True", logins[0]);
+		// Sent while the login is in flight, it waits for the login and carries its token.
 		Assert.Equal(0, call<int>(back => CHKRequestMaker.get_flag(flag => back(flag))));
+		Scene.run_until(() => false, 0.2);
+		Assert.Equal(new[] { "g-1 Slugger True" }, logins);
 	}
 
 	[Fact]
