@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
-public class RequestJobTests : ServerTest
+public class RequestMakerTests : ServerTest
 {
 	string ranking(ArrayList list, string key)
 	{

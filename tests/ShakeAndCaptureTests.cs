@@ -8,7 +8,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class EngineJobTests
+public class ShakeAndCaptureTests
 {
 	Scene scene = new Scene(null);
 

@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class ApiJobTests : ServerTest
+public class ApiManagerTests : ServerTest
 {
 	List<string> logins = new List<string>();
 
-	public ApiJobTests()
+	public ApiManagerTests()
 	{
 		api.add_login_callback((token, player_id, flag_number, nickname, rank, best_flag_number, state, user_flag_rank, cs_code, singleplay_best_flag_number, multiplay_score) =>
 			logins.Add(string.Join(" ", player_id, nickname, token.Length > 0)));
