@@ -50,9 +50,9 @@ public class GameServer
 		if (name == "userwithgoogleplayerid" || name == "user")
 			return login(arg("player_id"), arg("nickname"));
 		if (string.IsNullOrEmpty(token))
-			return Results.Text("TokenIsNull", statusCode: 401);
+			return Results.Text("TokenIsNull", statusCode: StatusCodes.Status401Unauthorized);
 		if (!by_token.TryGetValue(token, out User user))
-			return Results.Text("TokenExpired", statusCode: 401);
+			return Results.Text("TokenExpired", statusCode: StatusCodes.Status401Unauthorized);
 
 		bool single = name.StartsWith("singleplay"), has_mode = arg("mode") != null;
 		int mode = has_mode ? number("mode") : 0;
