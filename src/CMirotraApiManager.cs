@@ -119,9 +119,7 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 		if (request.form != null)
 			form_data = request.form.data;
 		
-		WWW www = new WWW(string.Format("{0}/{1}", API_SERVER_URL, request.uri), form_data, headers);
-
-		return www;
+		return new WWW(string.Format("{0}/{1}", API_SERVER_URL, request.uri), form_data, headers);
 	}
 
 	IEnumerator routine_urgent_call(CApiRequest request)
@@ -130,14 +128,11 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 		yield return www;
 		is_calling = false;
 		
-		Hashtable json = null;
 		if (string.IsNullOrEmpty(www.error))
 		{
-			json = MiniJSON.jsonDecode(www.text) as Hashtable;
-			
 			// The callback runs before Dequeue, so if the callback throws, the request stays at
 			// the head.
-			request.callback(json);
+			request.callback(MiniJSON.jsonDecode(www.text) as Hashtable);
 
 			urgent_api_queue.Dequeue();
 			call_api();
@@ -154,12 +149,9 @@ public class CMirotraApiManager : CSingletonMonobehaviour<CMirotraApiManager>
 		yield return www;
 		is_calling = false;
 
-		Hashtable json = null;
 		if (string.IsNullOrEmpty(www.error))
 		{
-			json = MiniJSON.jsonDecode(www.text) as Hashtable;
-
-			request.callback(json);
+			request.callback(MiniJSON.jsonDecode(www.text) as Hashtable);
 
 			api_queue.Dequeue();
 			call_api();
