@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
@@ -91,7 +92,7 @@ public static class Program
 
 		api.send(CHKRequestMaker.select_flag(3, flag => Console.WriteLine("select_flag: " + flag)));
 		api.send(CHKRequestMaker.save_multiplay_score_v2(SERVER_GAME_MODE.NORMAL, 1,
-			new System.Collections.Generic.List<RequestParam_MultiplayResult_v2> { new RequestParam_MultiplayResult_v2 { homerun_count = 5, rank = 1, multiplay_rank = 3 }, new RequestParam_MultiplayResult_v2 { homerun_count = 2, rank = 2, multiplay_rank = 4 } },
+			new List<RequestParam_MultiplayResult_v2> { new RequestParam_MultiplayResult_v2 { homerun_count = 5, rank = 1, multiplay_rank = 3 }, new RequestParam_MultiplayResult_v2 { homerun_count = 2, rank = 2, multiplay_rank = 4 } },
 			(win_point, trophy) => Console.WriteLine("save_multiplay_score_v2: win point {0}, trophy {1}", win_point, trophy)));
 		api.send(CHKRequestMaker.get_topflag_rankings(10, list => Console.WriteLine("get_topflag_rankings: " + MiniJSON.jsonEncode(list))));
 		api.send(CHKRequestMaker.save_singleplay_score(new RequestParam_SingleplayResult { mode = SINGLEPLAY_SERVER_GAME_MODE.NORMAL, score = 1234 }, score => Console.WriteLine("save_singleplay_score: best " + score)));
