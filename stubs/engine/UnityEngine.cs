@@ -318,14 +318,12 @@ namespace UnityEngine
 	{
 		static HttpClient client = new HttpClient();
 		Task task;
-		public string url { get; }
 		public string error { get; private set; }
 		public string text { get; private set; } = "";
 		public bool isDone { get { return task.IsCompleted; } }
 
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
-			this.url = url;
 			HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
 			if (postData != null)
 				request.Content = new ByteArrayContent(postData);
